@@ -1,0 +1,54 @@
+namespace RegistryRepairApplication
+{
+    partial class FormRegistryRepairApp
+    {
+        /// <summary>
+        /// Required designer variable.
+        /// </summary>
+        private System.ComponentModel.IContainer components = null;
+
+        /// <summary>
+        /// Clean up any resources being used.
+        /// </summary>
+        /// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        #region Windows Form Designer generated code
+
+        /// <summary>
+        /// Required method for Designer support - do not modify
+        /// the contents of this method with the code editor.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(FormRegistryRepairApp));
+            this.SuspendLayout();
+        // 
+       	// Form Title bar Logo
+		//	
+            this.Icon = (System.Drawing.Icon)resources.GetObject("$this.Icon");
+             
+            // 
+            // FormRegistryRepairApp
+            // 
+            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.ClientSize = new System.Drawing.Size(987, 425);
+            this.AutoScroll = true;
+            this.BackColor = System.Drawing.SystemColors.ButtonHighlight;
+            this.Name = "FormRegistryRepairApp";
+            this.Text = "Veltrix Registry Removal";
+            this.ResumeLayout(false);
+
+        }
+
+        #endregion
+    }
+}
