@@ -518,7 +518,7 @@ namespace RegistryRepairApplication
             // Expects a 36-character GUID with hyphens at 8, 13, 18 and 23 and returns 32 hex
             // characters: the first three groups reversed, then each remaining byte pair swapped.
             // Example: "12345678-ABCD-EF01-2345-6789ABCDEF01" becomes "87654321" + "DCBA" + "10FE"
-            // + "3254" + "9876BADCFE10".
+            // + "3254" + "7698BADCFE10".
             string invertedString = null;
 	        for (int index = 0; index < 8; index++)
 	        {
