@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Microsoft.Win32;
-using RegistryRepairApplication;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
