@@ -406,7 +406,7 @@ namespace RegistryRepairApplication
                         
                     if (uninstallChckBox.Checked)
                     {
-                        toAdd = "msiexec /x  {" + registryKeyString + "} /f ";
+                        toAdd = "msiexec /x  {" + registryKeyString + "}";
                         file.WriteLine(toAdd);
                     }
                     //1)	REG DELETE HKLM\SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{ 7312AFB4-7F51-4B2D-994C-569397BFFEE7 }    /f

@@ -95,7 +95,7 @@ namespace RegistryRepairApplication.Tests
 
             string script = ClickAndRead(form, "Delete Selected Registry Button", null, DialogResult.Yes);
             Assert.Contains("REM Flash Tool A", script);
-            Assert.Contains("msiexec /x  {12345678-abcd-ef01-2345-6789abcdef01} /f", script);
+            Assert.Contains("msiexec /x  {12345678-abcd-ef01-2345-6789abcdef01}", script.Split('\n').Select(line => line.TrimEnd('\r')));
             Assert.Contains("REG DELETE HKLM\\Software\\Wow6432Node\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\{12345678-abcd-ef01-2345-6789abcdef01}  /f", script);
             Assert.Contains("REG DELETE HKCR\\Installer\\Products\\87654321dcba10fe32547698badcfe10  /f", script);
             Assert.DoesNotContain("Driver Pack B", script);
