@@ -484,17 +484,19 @@ namespace RegistryRepairApplication
                        
                         MessageBox.Show("Selected registries are deleted :");
                     }
-                    catch
+                    catch (Exception exc)
                     {
-                        // If starting the script fails, it is still renamed to a numbered .txt.
-                        // Here the number is the file count plus one, with no check for an
-                        // existing name, and the list is not refreshed.
+                        // If starting the script fails, it is still renamed to a numbered .txt
+                        // and the user is told that nothing was deleted. Here the number is the
+                        // file count plus one, with no check for an existing name, and the list
+                        // is not refreshed.
                         fileInfo.MoveTo(System.IO.Path.ChangeExtension(folderName, ".txt"));
                         folderName = fileInfo.FullName.ToString();
                         // In case for multiple file appending of the file name
                         System.IO.DirectoryInfo dirInfo = new System.IO.DirectoryInfo(fileInfo.DirectoryName);
                         System.IO.FileInfo[] Files = dirInfo.GetFiles("CommandsToDeleteSelectedRegistry*.*");
                         System.IO.File.Move(fileInfo.FullName, System.IO.Path.Combine(fileInfo.DirectoryName, "CommandsToDeleteSelectedRegistry_" + (Files.Length+1).ToString() + ".txt"));
+                        MessageBox.Show("Unable to run the script, selected registries are not deleted : " + exc.Message);
 
                         return;
                     }
