@@ -112,9 +112,10 @@ namespace RegistryRepairApplication
             // one of the two accepted strings, and the key name is 38 characters long.
             foreach(string key in uninstallKeyPath.GetSubKeyNames())
             {
+                RegistryKey subKey = uninstallKeyPath.OpenSubKey(key);
                 hasDisplayName = false;
                 hasPublisher = false;
-                foreach(string value in uninstallKeyPath.OpenSubKey(key).GetValueNames()) 
+                foreach(string value in subKey.GetValueNames()) 
                 {
                     if(value == "DisplayName")
                     {
@@ -137,7 +138,7 @@ namespace RegistryRepairApplication
                 {
                     if(hasPublisher)
                     {
-                        if((uninstallKeyPath.OpenSubKey(key).GetValue("Publisher").ToString() == "Cypress Semiconductor" ) || (uninstallKeyPath.OpenSubKey(key).GetValue("Publisher").ToString() == "Cypress"))
+                        if((subKey.GetValue("Publisher").ToString() == "Cypress Semiconductor" ) || (subKey.GetValue("Publisher").ToString() == "Cypress"))
                         {
                             // Only keys named by a GUID in braces are listed
                             if (key.Substring(key.LastIndexOf('\\') + 1).Length == 38)
@@ -166,14 +167,14 @@ namespace RegistryRepairApplication
                                 cypressSoftwareCheck[i].UseVisualStyleBackColor = true;
                                 this.Controls.Add(cypressSoftwareCheck[i]);
 
-                                uninstallCypressKeyList.Add(uninstallKeyPath.OpenSubKey(key));
+                                uninstallCypressKeyList.Add(subKey);
                                 cypressSoftwareName.Add(new Label());
                                 cypressSoftwareName[i].AutoSize = true;
                                 cypressSoftwareName[i].Location = new System.Drawing.Point(67, verticalPos);
                                 cypressSoftwareName[i].Name = "VeltrixSoftware#" + i.ToString();
                                 cypressSoftwareName[i].Size = new System.Drawing.Size(75, 13);
 
-                                cypressSoftwareName[i].Text = uninstallKeyPath.OpenSubKey(key).GetValue("DisplayName").ToString();
+                                cypressSoftwareName[i].Text = subKey.GetValue("DisplayName").ToString();
                                 this.Controls.Add(cypressSoftwareName[i]);
 
                                 gUIDLabelList.Add(new Label());
@@ -187,7 +188,7 @@ namespace RegistryRepairApplication
                                 gUIDLabelList[i].Text = uninstallCypressKeyList[i].ToString().Substring(uninstallCypressKeyList[i].ToString().LastIndexOf('\\') + 2, 36);
                                 this.Controls.Add(gUIDLabelList[i]);
 
-                                string[] subkeyValues = uninstallKeyPath.OpenSubKey(key).GetValueNames();
+                                string[] subkeyValues = subKey.GetValueNames();
                                 bool containsSystemComponent=false;
                                 string displayName = null;
 
@@ -195,13 +196,13 @@ namespace RegistryRepairApplication
                                 // rows but are left out of the name list written to the log.
                                 foreach(string subkey in subkeyValues)
                                 {
-                                    if ((subkey == "SystemComponent") && ((uninstallKeyPath.OpenSubKey(key).GetValue(subkey).ToString()).Equals("1")))
+                                    if ((subkey == "SystemComponent") && ((subKey.GetValue(subkey).ToString()).Equals("1")))
                                     {
                                         containsSystemComponent = true;
                                     }
                                     if(subkey == "DisplayName")
                                     {
-                                        displayName = uninstallKeyPath.OpenSubKey(key).GetValue(subkey).ToString();
+                                        displayName = subKey.GetValue(subkey).ToString();
                                     }
                                 }
                                 if (!containsSystemComponent)
@@ -211,6 +212,11 @@ namespace RegistryRepairApplication
                             }
                         }           
                     }
+                }
+                // Keys kept in uninstallCypressKeyList stay open for the log and delete actions.
+                if (!uninstallCypressKeyList.Contains(subKey))
+                {
+                    subKey.Close();
                 }
             }
             
@@ -289,7 +295,12 @@ namespace RegistryRepairApplication
             cypressSoftwareCheck.Clear();
             cypressSoftwareName.Clear();
             gUIDLabelList.Clear();
+            foreach (RegistryKey cypressKey in uninstallCypressKeyList)
+            {
+                cypressKey.Close();
+            }
             uninstallCypressKeyList.Clear();
+            uninstallKeyPath.Close();
             countNoOfSoftware = -1;
             verticalPos = 60;
 
@@ -321,6 +332,7 @@ namespace RegistryRepairApplication
             string architecture=null;
             RegistryKey registryKey = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Control\\Session Manager\\Environment");
             string proccessorArchitecture = (string)registryKey.GetValue("PROCESSOR_ARCHITECTURE");
+            registryKey.Close();
             if (proccessorArchitecture.Equals("x86"))
             {
                  architecture= System.Environment.OSVersion +  "   x86";      
@@ -342,6 +354,7 @@ namespace RegistryRepairApplication
             string pathOfUninstall=null;
             RegistryKey registryKey = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Control\\Session Manager\\Environment");
             string proccessorArchitecture = (string)registryKey.GetValue("PROCESSOR_ARCHITECTURE");
+            registryKey.Close();
             if (proccessorArchitecture.Equals("x86"))
             {
                  pathOfUninstall = "HKLM\\Software\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\";  
