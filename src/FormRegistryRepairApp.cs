@@ -385,56 +385,57 @@ namespace RegistryRepairApplication
             folderName = folderName + "\\" + fileName;
             // The file goes into the current working directory and overwrites any earlier
             // unnumbered script there.
-            System.IO.StreamWriter file = new System.IO.StreamWriter(folderName);
-
-            //Adding system information to the file
-            file.WriteLine("::  OS details : " +getArchitectureOfOS() );
-
-            file.WriteLine("");
-            file.WriteLine("@ECHO OFF");
-            file.WriteLine(""); 
-
-            string toAdd = null;
-            string pathOfUninstall = getPathOfUninstallStringBasedOnOS();
-
-            foreach (CheckBox checkBox in cypressSoftwareCheck)
+            using (System.IO.StreamWriter file = new System.IO.StreamWriter(folderName))
             {
-                // i follows the check box position, so it indexes the matching key in
-                // uninstallCypressKeyList.
-                i++;
-                if (checkBox.Checked)
+
+                //Adding system information to the file
+                file.WriteLine("::  OS details : " +getArchitectureOfOS() );
+
+                file.WriteLine("");
+                file.WriteLine("@ECHO OFF");
+                file.WriteLine(""); 
+
+                string toAdd = null;
+                string pathOfUninstall = getPathOfUninstallStringBasedOnOS();
+
+                foreach (CheckBox checkBox in cypressSoftwareCheck)
                 {
-
-                    // Only for Msiexec command have GUID name rest for all the commands remove '{ }'
-                    selectedRegistry = true;
-
-                    toAdd = "REM " + uninstallCypressKeyList[i].GetValue("DisplayName").ToString() + " ";
-                    file.WriteLine(toAdd);
-                    file.WriteLine("");
-
-                    string registryKeyString = uninstallCypressKeyList[i].ToString();
-                    // Gives the bare 36-character GUID; the commands below add braces only where
-                    // they need them.
-                    registryKeyString = registryKeyString.Substring(registryKeyString.LastIndexOf('\\') + 2, 36);
-                        
-                    if (uninstallChckBox.Checked)
+                    // i follows the check box position, so it indexes the matching key in
+                    // uninstallCypressKeyList.
+                    i++;
+                    if (checkBox.Checked)
                     {
-                        toAdd = "msiexec /x  {" + registryKeyString + "}";
+
+                        // Only for Msiexec command have GUID name rest for all the commands remove '{ }'
+                        selectedRegistry = true;
+
+                        toAdd = "REM " + uninstallCypressKeyList[i].GetValue("DisplayName").ToString() + " ";
                         file.WriteLine(toAdd);
+                        file.WriteLine("");
+
+                        string registryKeyString = uninstallCypressKeyList[i].ToString();
+                        // Gives the bare 36-character GUID; the commands below add braces only where
+                        // they need them.
+                        registryKeyString = registryKeyString.Substring(registryKeyString.LastIndexOf('\\') + 2, 36);
+                        
+                        if (uninstallChckBox.Checked)
+                        {
+                            toAdd = "msiexec /x  {" + registryKeyString + "}";
+                            file.WriteLine(toAdd);
+                        }
+                        //1)	REG DELETE HKLM\SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{ 7312AFB4-7F51-4B2D-994C-569397BFFEE7 }    /f
+                        toAdd = "REG DELETE " + pathOfUninstall + "{" + registryKeyString + "}  /f";
+                        file.WriteLine(toAdd);
+
+                        //2)	REG DELETE HKCR\Installer\Products\01DCE49A87BB4284A8E636973776A1D4  /f
+                        toAdd = "REG DELETE HKCR\\Installer\\Products\\" + getMicrosoftConvertedKey(registryKeyString) + "  /f \n\n";
+                        file.WriteLine(toAdd);
+
+                        file.WriteLine("");
+                        file.WriteLine("");
                     }
-                    //1)	REG DELETE HKLM\SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{ 7312AFB4-7F51-4B2D-994C-569397BFFEE7 }    /f
-                    toAdd = "REG DELETE " + pathOfUninstall + "{" + registryKeyString + "}  /f";
-                    file.WriteLine(toAdd);
-
-                    //2)	REG DELETE HKCR\Installer\Products\01DCE49A87BB4284A8E636973776A1D4  /f
-                    toAdd = "REG DELETE HKCR\\Installer\\Products\\" + getMicrosoftConvertedKey(registryKeyString) + "  /f \n\n";
-                    file.WriteLine(toAdd);
-
-                    file.WriteLine("");
-                    file.WriteLine("");
                 }
             }
-            file.Close();
           
 
             // The script file is written even when nothing is checked; in that case it is simply
@@ -572,41 +573,42 @@ namespace RegistryRepairApplication
         {
             string path = System.IO.Directory.GetCurrentDirectory();
             path += "\\VeltrixLogFile.log";
-            System.IO.StreamWriter file = new System.IO.StreamWriter(path);
-
-            file.WriteLine("OS details : " + getArchitectureOfOS());
-            
-            file.WriteLine("");
-            file.WriteLine("Veltrix Software installed in the system   :- "); 
-            file.WriteLine("");
-            int count = uninstallCypressKeyList.Count;
-            for (int i = 0; i < count; i++)
+            using (System.IO.StreamWriter file = new System.IO.StreamWriter(path))
             {
-                RegistryKey cypressKey = uninstallCypressKeyList[i];
-                string[] values = cypressKey.GetValueNames();
-                file.WriteLine((i + 1).ToString() + " : Registry key name : " + cypressKey.ToString());
-                foreach (string version in values)
+
+                file.WriteLine("OS details : " + getArchitectureOfOS());
+            
+                file.WriteLine("");
+                file.WriteLine("Veltrix Software installed in the system   :- "); 
+                file.WriteLine("");
+                int count = uninstallCypressKeyList.Count;
+                for (int i = 0; i < count; i++)
                 {
-                    // GetValue(...).ToString() prints array values such as REG_MULTI_SZ as their
-                    // type name, not their contents.
-                    file.WriteLine(version + "   :   " + cypressKey.GetValue(version).ToString());
+                    RegistryKey cypressKey = uninstallCypressKeyList[i];
+                    string[] values = cypressKey.GetValueNames();
+                    file.WriteLine((i + 1).ToString() + " : Registry key name : " + cypressKey.ToString());
+                    foreach (string version in values)
+                    {
+                        // GetValue(...).ToString() prints array values such as REG_MULTI_SZ as their
+                        // type name, not their contents.
+                        file.WriteLine(version + "   :   " + cypressKey.GetValue(version).ToString());
+                    }
+                    file.WriteLine("");
+                    file.WriteLine("");
+                    file.WriteLine("");
                 }
-                file.WriteLine("");
-                file.WriteLine("");
-                file.WriteLine("");
-            }
 
 
-            file.WriteLine("Software installed are : ");
-            file.WriteLine("");
+                file.WriteLine("Software installed are : ");
+                file.WriteLine("");
             
-            int serialNumber = 0;
-            foreach (string name in nameOfInstalledSoftware)
-            {
+                int serialNumber = 0;
+                foreach (string name in nameOfInstalledSoftware)
+                {
 
-                file.WriteLine((++serialNumber).ToString() + "   " + name);
+                    file.WriteLine((++serialNumber).ToString() + "   " + name);
+                }
             }
-            file.Close();
             MessageBox.Show("File Created at : " + path);
         }
         
