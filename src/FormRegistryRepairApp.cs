@@ -589,9 +589,10 @@ namespace RegistryRepairApplication
                     file.WriteLine((i + 1).ToString() + " : Registry key name : " + cypressKey.ToString());
                     foreach (string version in values)
                     {
-                        // GetValue(...).ToString() prints array values such as REG_MULTI_SZ as their
-                        // type name, not their contents.
-                        file.WriteLine(version + "   :   " + cypressKey.GetValue(version).ToString());
+                        // Multi-string values are joined and binary values written as hex bytes,
+                        // so the log shows their contents rather than their type name.
+                        object data = cypressKey.GetValue(version);
+                        file.WriteLine(version + "   :   " + (data is string[] ? string.Join(", ", (string[])data) : data is byte[] ? BitConverter.ToString((byte[])data) : data.ToString()));
                     }
                     file.WriteLine("");
                     file.WriteLine("");
