@@ -27,7 +27,7 @@ namespace RegistryRepairApplication
         private List<Label> cypressSoftwareName = new List<Label>();
         private List<Label> gUIDLabelList = new List<Label>();
 
-        private Button ceateLogFileButton = new Button();
+        private Button createLogFileButton = new Button();
         private Button deleteSelectedButton = new Button();
         private Button refreshButton = new Button();
         private List<string> nameOfInstalledSoftware = new List<string>();
@@ -229,14 +229,14 @@ namespace RegistryRepairApplication
 
             // Create log file button
             verticalPos += 33;
-            ceateLogFileButton.Location = new System.Drawing.Point(300, verticalPos);
-            ceateLogFileButton.Name = "Create Log File";
-            ceateLogFileButton.Size = new System.Drawing.Size(75, 23);
-            ceateLogFileButton.TabIndex = countNoOfSoftware + 2;
-            ceateLogFileButton.Text = "Create Log File";
-            ceateLogFileButton.UseVisualStyleBackColor = true;
-            ceateLogFileButton.Click += create_Click;
-            this.Controls.Add(ceateLogFileButton);
+            createLogFileButton.Location = new System.Drawing.Point(300, verticalPos);
+            createLogFileButton.Name = "Create Log File";
+            createLogFileButton.Size = new System.Drawing.Size(75, 23);
+            createLogFileButton.TabIndex = countNoOfSoftware + 2;
+            createLogFileButton.Text = "Create Log File";
+            createLogFileButton.UseVisualStyleBackColor = true;
+            createLogFileButton.Click += create_Click;
+            this.Controls.Add(createLogFileButton);
 
 
             // Delete the selected check box button
@@ -310,12 +310,12 @@ namespace RegistryRepairApplication
             this.Controls.Remove(gUIDLabel);
             this.Controls.Remove(uninstallChckBox);
             this.Controls.Remove(deleteSelectedButton);
-            this.Controls.Remove(ceateLogFileButton);
+            this.Controls.Remove(createLogFileButton);
             this.Controls.Remove(refreshButton);
 
             // The handlers are detached because ReadCypressSoftware attaches them again; without
             // this, one click would run the handler once per refresh.
-            ceateLogFileButton.Click -= create_Click;
+            createLogFileButton.Click -= create_Click;
             deleteSelectedButton.Click -= delete_Click;
             refreshButton.Click -= refresh_Click;
 
