@@ -331,9 +331,9 @@ namespace RegistryRepairApplication
         {
             string architecture=null;
             RegistryKey registryKey = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Control\\Session Manager\\Environment");
-            string proccessorArchitecture = (string)registryKey.GetValue("PROCESSOR_ARCHITECTURE");
+            string processorArchitecture = (string)registryKey.GetValue("PROCESSOR_ARCHITECTURE");
             registryKey.Close();
-            if (proccessorArchitecture.Equals("x86"))
+            if (processorArchitecture.Equals("x86"))
             {
                  architecture= System.Environment.OSVersion +  "   x86";      
             }
@@ -353,9 +353,9 @@ namespace RegistryRepairApplication
         {
             string pathOfUninstall=null;
             RegistryKey registryKey = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Control\\Session Manager\\Environment");
-            string proccessorArchitecture = (string)registryKey.GetValue("PROCESSOR_ARCHITECTURE");
+            string processorArchitecture = (string)registryKey.GetValue("PROCESSOR_ARCHITECTURE");
             registryKey.Close();
-            if (proccessorArchitecture.Equals("x86"))
+            if (processorArchitecture.Equals("x86"))
             {
                  pathOfUninstall = "HKLM\\Software\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\";  
 
