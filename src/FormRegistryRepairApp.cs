@@ -45,7 +45,7 @@ namespace RegistryRepairApplication
             }
         }
 
-        private RegistryKey uninstallKeyPath;
+        private RegistryKey uninstallKey;
        
         /// <summary>
         /// Builds the vendor list from HKLM uninstall subkeys. The header row and buttons are added
@@ -57,7 +57,7 @@ namespace RegistryRepairApplication
             {
                 // If any level is missing, OpenSubKey returns null and the chained call throws,
                 // which lands in the catch below and stops the build.
-                uninstallKeyPath = Registry.LocalMachine.OpenSubKey("Software").OpenSubKey("Microsoft").OpenSubKey("Windows").OpenSubKey("CurrentVersion").OpenSubKey("Uninstall");
+                uninstallKey = Registry.LocalMachine.OpenSubKey("Software").OpenSubKey("Microsoft").OpenSubKey("Windows").OpenSubKey("CurrentVersion").OpenSubKey("Uninstall");
  
             }
             catch (Exception exc)
@@ -110,9 +110,9 @@ namespace RegistryRepairApplication
             bool hasDisplayName, hasPublisher;
             // A key is listed only if it has both DisplayName and Publisher, the publisher matches
             // one of the two accepted strings, and the key name is 38 characters long.
-            foreach(string key in uninstallKeyPath.GetSubKeyNames())
+            foreach(string key in uninstallKey.GetSubKeyNames())
             {
-                RegistryKey subKey = uninstallKeyPath.OpenSubKey(key);
+                RegistryKey subKey = uninstallKey.OpenSubKey(key);
                 hasDisplayName = false;
                 hasPublisher = false;
                 foreach(string value in subKey.GetValueNames()) 
@@ -300,7 +300,7 @@ namespace RegistryRepairApplication
                 cypressKey.Close();
             }
             uninstallCypressKeyList.Clear();
-            uninstallKeyPath.Close();
+            uninstallKey.Close();
             countNoOfSoftware = -1;
             verticalPos = 60;
 
