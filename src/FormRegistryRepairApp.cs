@@ -188,21 +188,21 @@ namespace RegistryRepairApplication
                                 gUIDLabelList[i].Text = uninstallCypressKeyList[i].ToString().Substring(uninstallCypressKeyList[i].ToString().LastIndexOf('\\') + 2, 36);
                                 this.Controls.Add(gUIDLabelList[i]);
 
-                                string[] subkeyValues = subKey.GetValueNames();
+                                string[] valueNames = subKey.GetValueNames();
                                 bool containsSystemComponent=false;
                                 string displayName = null;
 
                                 // Entries with SystemComponent set to "1" stay in the check box
                                 // rows but are left out of the name list written to the log.
-                                foreach(string subkey in subkeyValues)
+                                foreach(string valueName in valueNames)
                                 {
-                                    if ((subkey == "SystemComponent") && ((subKey.GetValue(subkey).ToString()).Equals("1")))
+                                    if ((valueName == "SystemComponent") && (subKey.GetValue(valueName).ToString().Equals("1")))
                                     {
                                         containsSystemComponent = true;
                                     }
-                                    if(subkey == "DisplayName")
+                                    if(valueName == "DisplayName")
                                     {
-                                        displayName = subKey.GetValue(subkey).ToString();
+                                        displayName = subKey.GetValue(valueName).ToString();
                                     }
                                 }
                                 if (!containsSystemComponent)
@@ -585,14 +585,14 @@ namespace RegistryRepairApplication
                 for (int i = 0; i < count; i++)
                 {
                     RegistryKey cypressKey = uninstallCypressKeyList[i];
-                    string[] values = cypressKey.GetValueNames();
+                    string[] valueNames = cypressKey.GetValueNames();
                     file.WriteLine((i + 1).ToString() + " : Registry key name : " + cypressKey.ToString());
-                    foreach (string version in values)
+                    foreach (string valueName in valueNames)
                     {
                         // Multi-string values are joined and binary values written as hex bytes,
                         // so the log shows their contents rather than their type name.
-                        object data = cypressKey.GetValue(version);
-                        file.WriteLine(version + "   :   " + (data is string[] ? string.Join(", ", (string[])data) : data is byte[] ? BitConverter.ToString((byte[])data) : data.ToString()));
+                        object data = cypressKey.GetValue(valueName);
+                        file.WriteLine(valueName + "   :   " + (data is string[] ? string.Join(", ", (string[])data) : data is byte[] ? BitConverter.ToString((byte[])data) : data.ToString()));
                     }
                     file.WriteLine("");
                     file.WriteLine("");
