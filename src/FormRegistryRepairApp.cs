@@ -381,11 +381,11 @@ namespace RegistryRepairApplication
             string fileName = "CommandsToDeleteSelectedRegistry.txt";
             int i = -1;
             bool selectedRegistry = false;
-            string folderName = System.IO.Directory.GetCurrentDirectory();
-            folderName = folderName + "\\" + fileName;
+            string filePath = System.IO.Directory.GetCurrentDirectory();
+            filePath = filePath + "\\" + fileName;
             // The file goes into the current working directory and overwrites any earlier
             // unnumbered script there.
-            using (System.IO.StreamWriter file = new System.IO.StreamWriter(folderName))
+            using (System.IO.StreamWriter file = new System.IO.StreamWriter(filePath))
             {
 
                 //Adding system information to the file
@@ -447,18 +447,18 @@ namespace RegistryRepairApplication
                 if (confirmationDialog == DialogResult.Yes)
                 {
                     // Rename the file as bat file
-                    System.IO.FileInfo fileInfo = new System.IO.FileInfo(folderName);
+                    System.IO.FileInfo fileInfo = new System.IO.FileInfo(filePath);
                     // FileInfo.MoveTo updates fileInfo to the new path, so FullName below points
                     // to the .bat file.
-                    fileInfo.MoveTo(System.IO.Path.ChangeExtension(folderName, ".bat"));
-                    folderName = fileInfo.FullName.ToString();
+                    fileInfo.MoveTo(System.IO.Path.ChangeExtension(filePath, ".bat"));
+                    filePath = fileInfo.FullName.ToString();
                    
                     // execute the created bat file
                     System.Diagnostics.Process proc = new System.Diagnostics.Process();
                     System.Diagnostics.ProcessStartInfo info = new System.Diagnostics.ProcessStartInfo();
                     info.UseShellExecute = true;
                     info.WorkingDirectory = Environment.CurrentDirectory;
-                    info.FileName = folderName;
+                    info.FileName = filePath;
                     proc.StartInfo = info;
 
                     try
@@ -469,8 +469,8 @@ namespace RegistryRepairApplication
                         proc.WaitForExit();
                       
                         //Rename the bat file to text file
-                        fileInfo.MoveTo(System.IO.Path.ChangeExtension(folderName, ".txt"));
-                        folderName = fileInfo.FullName.ToString();
+                        fileInfo.MoveTo(System.IO.Path.ChangeExtension(filePath, ".txt"));
+                        filePath = fileInfo.FullName.ToString();
                         // In case for multiple file appending of the file name
                         System.IO.DirectoryInfo dirInfo = new System.IO.DirectoryInfo(fileInfo.DirectoryName);
                         System.IO.FileInfo[] Files = dirInfo.GetFiles("CommandsToDeleteSelectedRegistry*.*");
@@ -504,8 +504,8 @@ namespace RegistryRepairApplication
                         // and the user is told that nothing was deleted. Here the number is the
                         // file count plus one, with no check for an existing name, and the list
                         // is not refreshed.
-                        fileInfo.MoveTo(System.IO.Path.ChangeExtension(folderName, ".txt"));
-                        folderName = fileInfo.FullName.ToString();
+                        fileInfo.MoveTo(System.IO.Path.ChangeExtension(filePath, ".txt"));
+                        filePath = fileInfo.FullName.ToString();
                         // In case for multiple file appending of the file name
                         System.IO.DirectoryInfo dirInfo = new System.IO.DirectoryInfo(fileInfo.DirectoryName);
                         System.IO.FileInfo[] Files = dirInfo.GetFiles("CommandsToDeleteSelectedRegistry*.*");
