@@ -451,7 +451,7 @@ namespace RegistryRepairApplication
                     // FileInfo.MoveTo updates fileInfo to the new path, so FullName below points
                     // to the .bat file.
                     fileInfo.MoveTo(System.IO.Path.ChangeExtension(filePath, ".bat"));
-                    filePath = fileInfo.FullName.ToString();
+                    filePath = fileInfo.FullName;
                    
                     // execute the created bat file
                     System.Diagnostics.Process proc = new System.Diagnostics.Process();
@@ -470,7 +470,7 @@ namespace RegistryRepairApplication
                       
                         //Rename the bat file to text file
                         fileInfo.MoveTo(System.IO.Path.ChangeExtension(filePath, ".txt"));
-                        filePath = fileInfo.FullName.ToString();
+                        filePath = fileInfo.FullName;
                         // In case for multiple file appending of the file name
                         System.IO.DirectoryInfo dirInfo = new System.IO.DirectoryInfo(fileInfo.DirectoryName);
                         System.IO.FileInfo[] Files = dirInfo.GetFiles("CommandsToDeleteSelectedRegistry*.*");
@@ -505,7 +505,7 @@ namespace RegistryRepairApplication
                         // file count plus one, with no check for an existing name, and the list
                         // is not refreshed.
                         fileInfo.MoveTo(System.IO.Path.ChangeExtension(filePath, ".txt"));
-                        filePath = fileInfo.FullName.ToString();
+                        filePath = fileInfo.FullName;
                         // In case for multiple file appending of the file name
                         System.IO.DirectoryInfo dirInfo = new System.IO.DirectoryInfo(fileInfo.DirectoryName);
                         System.IO.FileInfo[] Files = dirInfo.GetFiles("CommandsToDeleteSelectedRegistry*.*");
